@@ -1,0 +1,85 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using EVSARA.Office;
+using Xunit;
+
+public class ExportTests : IDisposable
+{
+	static readonly XNamespace ss = "urn:schemas-microsoft-com:office:spreadsheet";
+	readonly string m_sFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xls");
+
+	public void Dispose()
+	{
+		File.Delete(m_sFile);
+	}
+
+	XElement Sheet()
+	{
+		return XDocument.Load(m_sFile).Descendants(ss + "Worksheet").Single();
+	}
+
+	// Each saved row as "Type:text|...", a bold cell marked with "*".
+	string[] Rows()
+	{
+		return Sheet().Descendants(ss + "Row").Select(r => string.Join("|", r.Elements().Select(c =>
+			(c.Attribute(ss + "StyleID") != null ? "*" : "") + c.Element(ss + "Data").Attribute(ss + "Type").Value + ":" + c.Value))).ToArray();
+	}
+
+	[Fact]
+	public void ExportsArray()
+	{
+		CExportToExcel.ExportToExcel(new object[,] { { "Name", "Pay" }, { "Ann", 12.5 } }, "Staff", true, m_sFile, true);
+		Assert.Equal("Staff", Sheet().Attribute(ss + "Name").Value);
+		Assert.Equal(new[] { "*String:Name|*String:Pay", "String:Ann|Number:12.5" }, Rows());
+	}
+
+	[Fact]
+	public void ExportsDataTableValuesAsTheirKind()
+	{
+		DataTable table = new DataTable();
+		table.Columns.Add("Name");
+		table.Columns.Add("Born", typeof(DateTime));
+		table.Columns.Add("Pay", typeof(double));
+		table.Rows.Add("Ann", new DateTime(1980, 5, 1), 1234.5);
+		table.Rows.Add("", DBNull.Value, DBNull.Value);
+		CExportToExcel.ExportToExcel(table, "Staff", true, m_sFile, true);
+		Assert.Equal(new[] { "*String:Name|*String:Born|*String:Pay", "String:Ann|DateTime:1980-05-01T00:00:00|Number:1234.5",
+			"String:|String:|String:" }, Rows());
+	}
+
+	[Theory]
+	[InlineData("  Staff  ", "Staff")]
+	[InlineData("0123456789012345678901234567890123", "0123456789012345678901234567890")]
+	[InlineData("a/b", "Sheet1")]
+	[InlineData("   ", "Sheet1")]
+	public void NamesSheet(string sName, string sExpected)
+	{
+		CExportToExcel.ExportToExcel(new object[,] { { 1 } }, sName, false, m_sFile, true);
+		Assert.Equal(sExpected, Sheet().Attribute(ss + "Name").Value);
+	}
+
+	[Fact]
+	public void WritesAllOf28ColumnsWithoutBoldWhenNoHeadings()
+	{
+		object[,] values = new object[2, 28];
+		for (int i = 0; i < 56; i++)
+		{
+			values[i / 28, i % 28] = i;
+		}
+		CExportToExcel.ExportToExcel(values, "Wide", false, m_sFile, true);
+		string[] rows = Rows();
+		Assert.Equal(28, rows[1].Split('|').Length);
+		Assert.EndsWith("|Number:55", rows[1]);
+		Assert.DoesNotContain("*", string.Join("", rows));
+	}
+
+	[Fact]
+	public void WritesNoFileForEmptyArray()
+	{
+		CExportToExcel.ExportToExcel(new object[0, 3], "Empty", true, m_sFile, true);
+		Assert.False(File.Exists(m_sFile));
+	}
+}
