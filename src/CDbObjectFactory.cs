@@ -13,9 +13,6 @@ namespace Concevis.Data.Common
 			m_sConnectionString = sConnectionString;
 		}
 
-		/// <summary>
-		/// The command's Connection is new and not yet open.
-		/// </summary>
 		public DbCommand CreateCommand(string sSql)
 		{
 			DbCommand command = m_factory.CreateCommand();

@@ -187,8 +187,7 @@ namespace EVSARA.Office
 				{
 					DataTable dataTable = new DataTable();
 					dataTable.Load(reader);
-					// Always overwrites, regardless of bOverwrite.
-					ExportToExcel(dataTable, sSheetname, bHeadings, sFileName, true);
+					ExportToExcel(dataTable, sSheetname, bHeadings, sFileName, bOverwrite);
 				}
 				command.Connection.Close();
 			}

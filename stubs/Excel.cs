@@ -60,7 +60,8 @@ namespace Excel
 				{
 					object value = m_cells[iRow, iCol];
 					TypeCode code = Convert.GetTypeCode(value);
-					row.Add(new XElement(ss + "Cell", m_boldRows.Contains(iRow + 1) ? new XAttribute(ss + "StyleID", "b") : null,
+					row.Add(new XElement(ss + "Cell", m_boldRows.Contains(iRow + 1) ? new XAttribute(ss + "StyleID", "b")
+						: code == TypeCode.DateTime ? new XAttribute(ss + "StyleID", "d") : null,
 						new XElement(ss + "Data", new XAttribute(ss + "Type", code == TypeCode.DateTime ? "DateTime"
 							: code > TypeCode.Char && code < TypeCode.DateTime ? "Number" : "String"),
 							code == TypeCode.DateTime ? ((DateTime)value).ToString("s") : Convert.ToString(value, CultureInfo.InvariantCulture))));
@@ -69,7 +70,8 @@ namespace Excel
 			}
 			new XElement(ss + "Workbook", new XAttribute(XNamespace.Xmlns + "ss", ss),
 				new XElement(ss + "Styles", new XElement(ss + "Style", new XAttribute(ss + "ID", "b"),
-					new XElement(ss + "Font", new XAttribute(ss + "Bold", 1)))),
+					new XElement(ss + "Font", new XAttribute(ss + "Bold", 1))), new XElement(ss + "Style",
+					new XAttribute(ss + "ID", "d"), new XElement(ss + "NumberFormat", new XAttribute(ss + "Format", "General Date")))),
 				new XElement(ss + "Worksheet", new XAttribute(ss + "Name", Name), table)).Save((string)sFilename);
 		}
 	}

@@ -1,8 +1,11 @@
 using System;
 using System.Data;
+using System.Data.Common;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using Concevis.Data.Common;
 using EVSARA.Office;
 using Xunit;
 
@@ -14,6 +17,17 @@ public class ExportTests : IDisposable
 	public void Dispose()
 	{
 		File.Delete(m_sFile);
+		File.Delete(m_sFile + ".db");
+	}
+
+	CDbObjectFactory StaffDb()
+	{
+		CDbObjectFactory factory = new CDbObjectFactory("Mono.Data.Sqlite", "Data Source=" + m_sFile + ".db");
+		DbCommand command = factory.CreateCommand("create table staff(name text, pay real); insert into staff values('Ann', 1234.5)");
+		command.Connection.Open();
+		command.ExecuteNonQuery();
+		command.Connection.Close();
+		return factory;
 	}
 
 	XElement Sheet()
@@ -25,7 +39,7 @@ public class ExportTests : IDisposable
 	string[] Rows()
 	{
 		return Sheet().Descendants(ss + "Row").Select(r => string.Join("|", r.Elements().Select(c =>
-			(c.Attribute(ss + "StyleID") != null ? "*" : "") + c.Element(ss + "Data").Attribute(ss + "Type").Value + ":" + c.Value))).ToArray();
+			((string)c.Attribute(ss + "StyleID") == "b" ? "*" : "") + c.Element(ss + "Data").Attribute(ss + "Type").Value + ":" + c.Value))).ToArray();
 	}
 
 	[Fact]
@@ -80,6 +94,29 @@ public class ExportTests : IDisposable
 	public void WritesNoFileForEmptyArray()
 	{
 		CExportToExcel.ExportToExcel(new object[0, 3], "Empty", true, m_sFile, true);
+		Assert.False(File.Exists(m_sFile));
+	}
+
+	[Fact]
+	public void ExportsQueryResultAndKeepsItWithoutOverwrite()
+	{
+		CDbObjectFactory factory = StaffDb();
+		string[] expected = { "*String:name|*String:pay", "String:Ann|Number:1234.5" };
+		CExportToExcel.DoReportSelect(factory, "select * from staff", "Staff", true, m_sFile, false);
+		Assert.Equal(expected, Rows());
+		CExportToExcel.DoReportSelect(factory, "select name from staff", "Staff", true, m_sFile, false);
+		Assert.Equal(expected, Rows());
+	}
+
+	[Fact]
+	public void TracesBadQueryWithItsSqlAndWritesNoFile()
+	{
+		StringWriter trace = new StringWriter();
+		TraceListener listener = new TextWriterTraceListener(trace);
+		Trace.Listeners.Add(listener);
+		CExportToExcel.DoReportSelect(StaffDb(), "selec * from staff", "Staff", true, m_sFile, true);
+		Trace.Listeners.Remove(listener);
+		Assert.Contains("selec * from staff", trace.ToString());
 		Assert.False(File.Exists(m_sFile));
 	}
 }
