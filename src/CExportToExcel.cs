@@ -34,78 +34,83 @@ namespace EVSARA.Office
 				// dates and decimals are converted in Excel's own locale rather than the caller's.
 				CultureInfo ci = new CultureInfo((int)languageSettings.GetProperty("LanguageID", 2));
 				Thread.CurrentThread.CurrentCulture = ci;
-				ComObject Workbooks = ExcelApp.GetObjectReturningProperty("Workbooks");
-
-				ComObject Workbook = Workbooks.InvokeObjectReturningFunction("Add");
-				ComObject Worksheets = Workbook.GetObjectReturningProperty("Worksheets");
-				ComObject Worksheet = Worksheets.GetObjectReturningProperty("Item", 1);
-
-				sSheetname = sSheetname.Trim();
-				// Excel limits sheet names to 31 characters; a name it still rejects is ignored
-				// and the default sheet name stays.
-				if (sSheetname.Length > 31)
-				{
-					sSheetname = sSheetname.Substring(0, 31);
-				}
 				try
 				{
-					if (sSheetname.Trim().Length > 0)
+					ComObject Workbooks = ExcelApp.GetObjectReturningProperty("Workbooks");
+
+					ComObject Workbook = Workbooks.InvokeObjectReturningFunction("Add");
+					ComObject Worksheets = Workbook.GetObjectReturningProperty("Worksheets");
+					ComObject Worksheet = Worksheets.GetObjectReturningProperty("Item", 1);
+
+					sSheetname = sSheetname.Trim();
+					// Excel limits sheet names to 31 characters; a name it still rejects is ignored
+					// and the default sheet name stays.
+					if (sSheetname.Length > 31)
 					{
-						Worksheet.SetProperty("Name", sSheetname);
+						sSheetname = sSheetname.Substring(0, 31);
 					}
+					try
+					{
+						if (sSheetname.Trim().Length > 0)
+						{
+							Worksheet.SetProperty("Name", sSheetname);
+						}
+					}
+					catch
+					{
+					}
+					string col1 = string.Empty;
+					string usedRange1 = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+					if (iMaxcol > usedRange1.Length)
+					{
+						// Past 26 columns a letter prefix is added, so 27 gives "AA" and 52 gives
+						// "AZ"; this handles only two letters, up to 702 columns ("ZZ").
+						col1 = usedRange1.Substring((iMaxcol - 1) / usedRange1.Length - 1, 1);
+					}
+					col1 += usedRange1.Substring((iMaxcol - 1) % usedRange1.Length, 1);
+					string Range1 = string.Format("A1:{0}{1}", col1, iMaxrow);
+
+					ComObject rngCells = Worksheet.GetObjectReturningProperty("Range", Range1, Type.Missing);
+
+					// Writes the whole array in one call, which maps it onto the range by row and
+					// column.
+					rngCells.SetProperty("Value", Type.Missing, objectArray);
+
+					if (bHeadings)
+					{
+						ComObject rngRows = Worksheet.GetObjectReturningProperty("Rows", 1, Type.Missing);
+						ComObject objFont = rngRows.GetObjectReturningProperty("Font");
+						objFont.SetProperty("Bold", true);
+						objFont.Dispose();
+						rngRows.Dispose();
+					}
+
+					Range1 = string.Format("A1:{0}{1}", col1, iMaxrow);
+
+					ComObject rngCols1 = Worksheet.GetObjectReturningProperty("Range", Range1, Type.Missing).GetObjectReturningProperty("EntireColumn");
+					rngCols1.InvokeFunction("AutoFit");
+					rngCols1.Dispose();
+
+					Range1 = string.Format("A1:{0}{1}", col1, iMaxrow);
+
+					ComObject rngRows1 = Worksheet.GetObjectReturningProperty("Range", Range1, Type.Missing).GetObjectReturningProperty("EntireRow");
+					rngRows1.InvokeFunction("AutoFit");
+					rngRows1.Dispose();
+
+					SaveExcelFileAs(Workbook, sFilename, bOverwrite);
+					ExcelApp.SetProperty("UserControl", true);
+					ExcelApp.SetProperty("Visible", true);
+
+					Worksheets.Dispose();
+					Workbook.Dispose();
+					Workbooks.Dispose();
+					ExcelApp.Dispose();
 				}
-				catch
+				finally
 				{
+					// Restores the caller's culture, also when Excel fails.
+					Thread.CurrentThread.CurrentCulture = currentCulture;
 				}
-				string col1 = string.Empty;
-				string usedRange1 = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
-				if (iMaxcol > usedRange1.Length)
-				{
-					// Past 26 columns a letter prefix is added, so 27 gives "AA" and 52 gives
-					// "AZ"; this handles only two letters, up to 702 columns ("ZZ").
-					col1 = usedRange1.Substring((iMaxcol - 1) / usedRange1.Length - 1, 1);
-				}
-				col1 += usedRange1.Substring((iMaxcol - 1) % usedRange1.Length, 1);
-				string Range1 = string.Format("A1:{0}{1}", col1, iMaxrow);
-
-				ComObject rngCells = Worksheet.GetObjectReturningProperty("Range", Range1, Type.Missing);
-
-				// Writes the whole array in one call, which maps it onto the range by row and
-				// column.
-				rngCells.SetProperty("Value", Type.Missing, objectArray);
-
-				if (bHeadings)
-				{
-					ComObject rngRows = Worksheet.GetObjectReturningProperty("Rows", 1, Type.Missing);
-					ComObject objFont = rngRows.GetObjectReturningProperty("Font");
-					objFont.SetProperty("Bold", true);
-					objFont.Dispose();
-					rngRows.Dispose();
-				}
-
-				Range1 = string.Format("A1:{0}{1}", col1, iMaxrow);
-
-				ComObject rngCols1 = Worksheet.GetObjectReturningProperty("Range", Range1, Type.Missing).GetObjectReturningProperty("EntireColumn");
-				rngCols1.InvokeFunction("AutoFit");
-				rngCols1.Dispose();
-
-				Range1 = string.Format("A1:{0}{1}", col1, iMaxrow);
-
-				ComObject rngRows1 = Worksheet.GetObjectReturningProperty("Range", Range1, Type.Missing).GetObjectReturningProperty("EntireRow");
-				rngRows1.InvokeFunction("AutoFit");
-				rngRows1.Dispose();
-
-				SaveExcelFileAs(Workbook, sFilename, bOverwrite);
-				ExcelApp.SetProperty("UserControl", true);
-				ExcelApp.SetProperty("Visible", true);
-
-				Worksheets.Dispose();
-				Workbook.Dispose();
-				Workbooks.Dispose();
-				ExcelApp.Dispose();
-				// Restores the caller's culture; an exception earlier in this method leaves the
-				// Excel culture in place on this thread.
-				Thread.CurrentThread.CurrentCulture = currentCulture;
 			}
 		}
 
@@ -158,7 +163,7 @@ namespace EVSARA.Office
 								decimal tempDecimal;
 								// All numeric column types go through decimal; a value that fails
 								// to parse becomes 0.
-								decimal.TryParse(dataRow[dc].ToString(), out tempDecimal);
+								decimal.TryParse(dataRow[dc].ToString(), NumberStyles.Float, CultureInfo.CurrentCulture, out tempDecimal);
 								objectArray[iRow, col] = tempDecimal;
 								continue;
 							}

@@ -2,8 +2,10 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using Concevis.Data.Common;
 using EVSARA.Office;
@@ -57,10 +59,10 @@ public class ExportTests : IDisposable
 		table.Columns.Add("Name");
 		table.Columns.Add("Born", typeof(DateTime));
 		table.Columns.Add("Pay", typeof(double));
-		table.Rows.Add("Ann", new DateTime(1980, 5, 1), 1234.5);
+		table.Rows.Add("Ann", new DateTime(1980, 5, 1), 0.00001);
 		table.Rows.Add("", DBNull.Value, DBNull.Value);
 		CExportToExcel.ExportToExcel(table, "Staff", true, m_sFile, true);
-		Assert.Equal(new[] { "*String:Name|*String:Born|*String:Pay", "String:Ann|DateTime:1980-05-01T00:00:00|Number:1234.5",
+		Assert.Equal(new[] { "*String:Name|*String:Born|*String:Pay", "String:Ann|DateTime:1980-05-01T00:00:00|Number:0.00001",
 			"String:|String:|String:" }, Rows());
 	}
 
@@ -98,13 +100,17 @@ public class ExportTests : IDisposable
 	}
 
 	[Fact]
-	public void ExportsQueryResultAndKeepsItWithoutOverwrite()
+	public void ExportsQueryResultAndKeepsItAndCallersCultureWithoutOverwrite()
 	{
 		CDbObjectFactory factory = StaffDb();
 		string[] expected = { "*String:name|*String:pay", "String:Ann|Number:1234.5" };
 		CExportToExcel.DoReportSelect(factory, "select * from staff", "Staff", true, m_sFile, false);
 		Assert.Equal(expected, Rows());
+		CultureInfo before = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = new CultureInfo("fi-FI");
 		CExportToExcel.DoReportSelect(factory, "select name from staff", "Staff", true, m_sFile, false);
+		Assert.Equal("fi-FI", Thread.CurrentThread.CurrentCulture.Name);
+		Thread.CurrentThread.CurrentCulture = before;
 		Assert.Equal(expected, Rows());
 	}
 
