@@ -160,11 +160,11 @@ namespace EVSARA.Office
 						{
 							if (dataRow[dc].ToString() != string.Empty)
 							{
-								decimal tempDecimal;
-								// All numeric column types go through decimal; a value that fails
-								// to parse becomes 0.
-								decimal.TryParse(dataRow[dc].ToString(), NumberStyles.Float, CultureInfo.CurrentCulture, out tempDecimal);
-								objectArray[iRow, col] = tempDecimal;
+								double tempDouble;
+								// All numeric column types go through double, as Excel keeps them; a
+								// value that fails to parse becomes 0.
+								double.TryParse(dataRow[dc].ToString(), NumberStyles.Float, CultureInfo.CurrentCulture, out tempDouble);
+								objectArray[iRow, col] = tempDouble;
 								continue;
 							}
 						}
@@ -222,9 +222,9 @@ namespace EVSARA.Office
 			for (int i = 1; i < 10; args[i] = Type.Missing, i++);
 			if (bOverwrite)
 			{
-				// With overwrite, positions 6 and 7 (AccessMode and ConflictResolution) are both
-				// set to 2.
-				args[6] = 2;
+				// With overwrite, positions 6 and 7 are AccessMode xlNoChange (the workbook is not
+				// shared) and ConflictResolution xlLocalSessionChanges.
+				args[6] = 1;
 				args[7] = 2;
 			}
 			workbook.InvokeFunction("SaveAs", args);

@@ -59,11 +59,12 @@ public class ExportTests : IDisposable
 		table.Columns.Add("Name");
 		table.Columns.Add("Born", typeof(DateTime));
 		table.Columns.Add("Pay", typeof(double));
-		table.Rows.Add("Ann", new DateTime(1980, 5, 1), 0.00001);
+		table.Rows.Add("Ann", new DateTime(1980, 5, 1), 1E-30);
 		table.Rows.Add("", DBNull.Value, DBNull.Value);
+		table.Rows.Add("", null, 1E+30);
 		CExportToExcel.ExportToExcel(table, "Staff", true, m_sFile, true);
-		Assert.Equal(new[] { "*String:Name|*String:Born|*String:Pay", "String:Ann|DateTime:1980-05-01T00:00:00|Number:0.00001",
-			"String:|String:|String:" }, Rows());
+		Assert.Equal(new[] { "*String:Name|*String:Born|*String:Pay", "String:Ann|DateTime:1980-05-01T00:00:00|Number:1E-30",
+			"String:|String:|String:", "String:|String:|Number:1E+30" }, Rows());
 	}
 
 	[Theory]
