@@ -59,16 +59,16 @@ namespace EVSARA.Office
 					catch
 					{
 					}
-					string col1 = string.Empty;
-					string usedRange1 = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
-					if (iMaxcol > usedRange1.Length)
+					string sLastColumn = string.Empty;
+					string sLetters = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+					if (iMaxcol > sLetters.Length)
 					{
 						// Past 26 columns a letter prefix is added, so 27 gives "AA" and 52 gives
 						// "AZ"; this handles only two letters, up to 702 columns ("ZZ").
-						col1 = usedRange1.Substring((iMaxcol - 1) / usedRange1.Length - 1, 1);
+						sLastColumn = sLetters.Substring((iMaxcol - 1) / sLetters.Length - 1, 1);
 					}
-					col1 += usedRange1.Substring((iMaxcol - 1) % usedRange1.Length, 1);
-					string Range1 = string.Format("A1:{0}{1}", col1, iMaxrow);
+					sLastColumn += sLetters.Substring((iMaxcol - 1) % sLetters.Length, 1);
+					string Range1 = string.Format("A1:{0}{1}", sLastColumn, iMaxrow);
 
 					ComObject rngCells = Worksheet.GetObjectReturningProperty("Range", Range1, Type.Missing);
 
@@ -85,13 +85,13 @@ namespace EVSARA.Office
 						rngRows.Dispose();
 					}
 
-					Range1 = string.Format("A1:{0}{1}", col1, iMaxrow);
+					Range1 = string.Format("A1:{0}{1}", sLastColumn, iMaxrow);
 
 					ComObject rngCols1 = Worksheet.GetObjectReturningProperty("Range", Range1, Type.Missing).GetObjectReturningProperty("EntireColumn");
 					rngCols1.InvokeFunction("AutoFit");
 					rngCols1.Dispose();
 
-					Range1 = string.Format("A1:{0}{1}", col1, iMaxrow);
+					Range1 = string.Format("A1:{0}{1}", sLastColumn, iMaxrow);
 
 					ComObject rngRows1 = Worksheet.GetObjectReturningProperty("Range", Range1, Type.Missing).GetObjectReturningProperty("EntireRow");
 					rngRows1.InvokeFunction("AutoFit");
