@@ -45,9 +45,9 @@ namespace Excel
 		/// <summary>
 		/// Writes the sheet as an XML Spreadsheet 2003 file.
 		/// </summary>
-		public void SaveAs(object sFilename, params object[] args)
+		public void SaveAs(string sFilename, params object[] args)
 		{
-			if (m_application.DisplayAlerts && File.Exists((string)sFilename))
+			if (m_application.DisplayAlerts && File.Exists(sFilename))
 			{
 				throw new IOException(sFilename + " exists and is not replaced.");
 			}
@@ -72,7 +72,7 @@ namespace Excel
 				new XElement(ss + "Styles", new XElement(ss + "Style", new XAttribute(ss + "ID", "b"),
 					new XElement(ss + "Font", new XAttribute(ss + "Bold", 1))), new XElement(ss + "Style",
 					new XAttribute(ss + "ID", "d"), new XElement(ss + "NumberFormat", new XAttribute(ss + "Format", "General Date")))),
-				new XElement(ss + "Worksheet", new XAttribute(ss + "Name", Name), table)).Save((string)sFilename);
+				new XElement(ss + "Worksheet", new XAttribute(ss + "Name", Name), table)).Save(sFilename);
 		}
 	}
 
